@@ -141,7 +141,7 @@ namespace Microsoft.Practices.Unity
 
             // In stage order, then in the order added; PostBuildUp runs in reverse.
             var ran = new List<BuilderStrategy>();
-            foreach (var (stage, strategy) in extensionContext.Strategies.OrderBy(entry => entry.Stage))
+            foreach (var (_, strategy) in extensionContext.Strategies.OrderBy(entry => entry.Stage))
             {
                 if (context.BuildComplete) break;
                 ran.Insert(0, strategy);
