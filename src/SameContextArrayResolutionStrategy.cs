@@ -53,8 +53,7 @@ namespace RenmeVio.Infrastructure.EntLib.Unity
             // Distinct stops one name registered twice from giving duplicate elements; the default
             // unnamed registration is included.
             var names = registrations.Select(registration => registration.Name).Distinct().ToList();
-            var resolvedArray = names.Select(name => context.NewBuildUp<T>(name)).ToArray();
-            return resolvedArray;
+            return names.Select(name => context.NewBuildUp<T>(name)).ToArray();
         }
     }
 }
