@@ -19,10 +19,10 @@ namespace RenmeVio.Infrastructure.EntLib.Unity
             if (buildType.IsArray && buildType.GetArrayRank() == 1)
             {
                 Type arrayElementType = buildType.GetElementType();
-                MethodInfo openMethod = GenericResolveArrayMethod.MakeGenericMethod(arrayElementType);
+                MethodInfo resolveArrayMethod = GenericResolveArrayMethod.MakeGenericMethod(arrayElementType);
                 // A generic method is bound per element type because T must be known when
                 // ResolveArray is compiled.
-                var resolver = (ArrayResolver)Delegate.CreateDelegate(typeof(ArrayResolver), openMethod);
+                var resolver = (ArrayResolver)Delegate.CreateDelegate(typeof(ArrayResolver), resolveArrayMethod);
                 context.Existing = resolver(context);
                 // Marking the build complete stops later strategies from constructing the array
                 // again.
