@@ -17,14 +17,14 @@ namespace Tests
     }
     public class Repo<T> { }
 
-    public class JobTests
+    public class ExtensionTests
     {
         private static T Resolve<T>(IUnityContainer container, string name = null) => (T)container.Resolve(typeof(T), name);
 
         [Fact]
         public void BootstrapResolvesEveryConfiguredName()
         {
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", typeof(JobTests).Assembly.Location + ".config");
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", typeof(ExtensionTests).Assembly.Location + ".config");
             var parts = Resolve<IPart[]>(UnityBootstrapper.Bootstrap());
             Assert.Equal(2, parts.Length);
         }
